@@ -87,8 +87,6 @@ static int card_kind(int dlsCoID, const char *data)
     char *end;
     unsigned long id;
 
-    if (length < HOTEL_AT || strncmp(data, CARD_PREFIX, strlen(CARD_PREFIX)) != 0)
-        return NOT_CARD_DATA;
     if (strcmp(data, BLANK_CARD) == 0)
         return NOT_GUEST;
     if (strncmp(data, GUEST_CARD, HOTEL_AT) != 0 || length <= LOCK_NO_AT || length > LOCK_NO_AT + LOCK_NO_SIZE)
