@@ -19,9 +19,10 @@
 #define READ_BUFFER_SIZE 128
 #define LOCK_NO_SIZE 8
 #define DATE_SIZE 10
+#define HOTEL_SIZE 8
 /* where a guest card's fields start in its text */
 #define HOTEL_AT 8
-#define CARD_NO_AT (HOTEL_AT + 8)
+#define CARD_NO_AT (HOTEL_AT + HOTEL_SIZE)
 #define DATES_AT (CARD_NO_AT + 2)
 #define LOCK_NO_AT (DATES_AT + 2 * DATE_SIZE)
 
@@ -83,7 +84,7 @@ int GuestCard(int d12, int dlsCosID, int CardNo, int dai, unsigned char LLock, u
 static int card_kind(int dlsCoID, const char *data)
 {
     size_t length = strnlen(data, READ_BUFFER_SIZE);
-    char hotel[9];
+    char hotel[HOTEL_SIZE + 1];
     char *end;
     unsigned long id;
 
@@ -91,10 +92,10 @@ static int card_kind(int dlsCoID, const char *data)
         return NOT_GUEST;
     if (strncmp(data, GUEST_CARD, HOTEL_AT) != 0 || length <= LOCK_NO_AT || length > LOCK_NO_AT + LOCK_NO_SIZE)
         return NOT_CARD_DATA;
-    memcpy(hotel, data + HOTEL_AT, 8);
-    hotel[8] = '\0';
+    memcpy(hotel, data + HOTEL_AT, HOTEL_SIZE);
+    hotel[HOTEL_SIZE] = '\0';
     id = strtoul(hotel, &end, 16);
-    if (end != hotel + 8)
+    if (end != hotel + HOTEL_SIZE)
         return NOT_CARD_DATA;
     if (id != (unsigned)dlsCoID)
         return NOT_THIS_HOTEL;
