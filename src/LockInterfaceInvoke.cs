@@ -263,7 +263,7 @@ namespace LockNameSpace
             // An end time that was never supplied is DateTime.MinValue, giving "0101010000".
             Etime = _lockEndTime.ToString("yyMMddHHmm");
 
-            StringBuilder cardHexStr = new StringBuilder();
+            StringBuilder cardHexStr = new StringBuilder(128);
             cardData = null;
             // A null card count becomes 0.
             CardNo = Convert.ToInt32(_lockCardNum);
