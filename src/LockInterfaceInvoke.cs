@@ -250,7 +250,7 @@ namespace LockNameSpace
             byte d12 = 1;
 
             int dlsCosID = Convert.ToInt32(_lockInfo);
-            int iRetU, CardNo, test;
+            int iRetU, CardNo, iRetRead;
 
             byte dai = 0, LLock = 0, pdoors = 0;
             string LockNo, BDate, Etime;
@@ -271,10 +271,10 @@ namespace LockNameSpace
             LLock = 0;   //卡中止使用标志
             pdoors = 0;  //卡有效开启方向
             //0:制客人密码卡
-            test = ReadCard(d12, buffData);
-            if (test != 0)
+            iRetRead = ReadCard(d12, buffData);
+            if (iRetRead != 0)
             {
-                result = "读卡失败,错误代码" + test.ToString();
+                result = "读卡失败,错误代码" + iRetRead.ToString();
                 return result;
             }
             else
