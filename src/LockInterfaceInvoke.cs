@@ -282,8 +282,8 @@ namespace LockNameSpace
                 // The raw read buffer is decoded as text, and a card is only accepted when that
                 // text starts with "551501". Anything else is reported as no card on the reader,
                 // and GuestCard is not called.
-                String str1 = System.Text.Encoding.Default.GetString(buffData);
-                if (str1.Substring(0, 6) != "551501")
+                String cardDataStr = System.Text.Encoding.Default.GetString(buffData);
+                if (cardDataStr.Substring(0, 6) != "551501")
                 {
                     result = "发卡器的感应区无卡,请检查!";
                     return result;
@@ -330,11 +330,11 @@ namespace LockNameSpace
             int dlsCoID = Convert.ToInt32(_lockInfo);
             // The read result is kept and checked only after the prefix test below.
             iRetRead = ReadCard(d12, buffData);
-            string sSS = System.Text.Encoding.Default.GetString(buffData);
+            string cardDataStr = System.Text.Encoding.Default.GetString(buffData);
 
             // The prefix is tested on buffData whatever ReadCard returned. As a result, a failed
             // read can still pass this test when the buffer holds an earlier card's data.
-            if (sSS.Substring(0, 6) != "551501")
+            if (cardDataStr.Substring(0, 6) != "551501")
             {
                 result = "发卡器的感应区无卡,请检查!";
                 return result;
